@@ -62,7 +62,7 @@ namespace UninstallHelper
         {
             try
             {
-                RegistryKey k = SimpleRegistry.getSettingsKey(false);
+                using (RegistryKey k = SimpleRegistry.getSettingsKey(false))
                 if(k!=null)
                 {
                     // A missing UniqueId value makes ToString throw; the outer catch then ends the
