@@ -32,10 +32,7 @@ namespace UninstallHelper
 
                 RegistryKey main = Registry.LocalMachine.OpenSubKey(@"Software\Hauberk Software\PCDoctor", writeble) ?? (writeble ? Registry.LocalMachine.CreateSubKey(@"Software\Hauberk Software\PCDoctor") : null);
 
-                if (main != null)
-                    return main;
-
-                return null;
+                return main;
             }
         }
 
@@ -47,8 +44,7 @@ namespace UninstallHelper
             {
                 try
                 {
-                    Guid newGuid = new Guid(stringValue);
-                    return newGuid;
+                    return new Guid(stringValue);
                 }
                 catch (Exception)
                 {
