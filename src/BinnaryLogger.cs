@@ -14,21 +14,21 @@ namespace Hauberk.Utils
         public string ProgramName;
         public string DestinationUrl;
         public bool AllowNoData;
-        public int MinBusserSize;
-        public int MaxBufferSise;
+        public int MinBufferSize;
+        public int MaxBufferSize;
 
         /// <summary>
-        /// Buffers data; it goes out at MinBusserSize bytes or on flush, MaxBufferSise bytes a post.
+        /// Buffers data; it goes out at MinBufferSize bytes or on flush, MaxBufferSize bytes a post.
         /// </summary>
         public void SendData(byte[] data, bool flush)
         {
             buffer.AddRange(data);
-            if ((buffer.Count < MinBusserSize && !flush) || (buffer.Count == 0 && !AllowNoData))
+            if ((buffer.Count < MinBufferSize && !flush) || (buffer.Count == 0 && !AllowNoData))
                 return;
 
             do
             {
-                int size = Math.Min(buffer.Count, MaxBufferSise);
+                int size = Math.Min(buffer.Count, MaxBufferSize);
                 new WebClient().UploadValues(DestinationUrl, new NameValueCollection
                 {
                     { "affid", AffId },

@@ -75,8 +75,8 @@ namespace UninstallHelper
                             ProgramName = ApplicationName,
                             DestinationUrl = UrlToSendAidData,
                             AllowNoData = true,
-                            MinBusserSize = 10,
-                            MaxBufferSise = 50
+                            MinBufferSize = 10,
+                            MaxBufferSize = 50
                         };
 
                         // The payload is empty; AllowNoData lets the event go out with only its

@@ -48,9 +48,9 @@ namespace UninstallHelper.Tests
         }
 
         [Fact]
-        public void LoggerHoldsSmallOrEmptyDataAndSplitsAtMaxBufferSise()
+        public void LoggerHoldsSmallOrEmptyDataAndSplitsAtMaxBufferSize()
         {
-            BinnaryLogger logger = new BinnaryLogger { DestinationUrl = Program.UrlToSendAidData, MinBusserSize = 9, MaxBufferSise = 2 };
+            BinnaryLogger logger = new BinnaryLogger { DestinationUrl = Program.UrlToSendAidData, MinBufferSize = 9, MaxBufferSize = 2 };
             logger.SendData(new byte[0], true);
             logger.SendData(new byte[] { 1, 2, 3 }, false);
             logger.SendData(new byte[] { 4, 5 }, true);
